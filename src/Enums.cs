@@ -33,4 +33,36 @@ namespace CBMCfg
 		all_urcb = 0x3F3E,
 		all	= 0x3FFE
 	};
+
+	/// <summary>
+	/// The values follow the depth of the model tree, from the IED (0) down to a basic attribute
+	/// (6).
+	/// </summary>
+	internal enum ICDDataNodeTypes
+	{
+		eIEDNode  = 0,
+		eLDNode   = 1,
+		eLNNode   = 2,
+		eDONode   = 3,
+		eSDONode  = 4,
+		eDANode   = 5,
+		eBDANode  = 6
+	};
+
+	/// <summary>
+	/// The depth of a node in the model tree, as TreeNode.Level gives it: the IED is level 0, an LD
+	/// level 1 and an LN level 2.
+	/// </summary>
+	internal enum ICDDataNodeLevels
+	{
+		eLNLevel  = 2
+	};
+
+	public enum HttpVerb {
+
+		GET,
+		POST,
+		PUT,
+		DELETE
+	};
 }

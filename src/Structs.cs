@@ -26,11 +26,11 @@ namespace CBMCfg
 		/// <summary>
 		/// This holds S61850_REPORT_TRGOP bits.
 		/// </summary>
-		public ushort nTrigOpts;
+		public uint nTrigOpts;
 		/// <summary>
 		/// This holds S61850_REPORT_OPTFLD bits.
 		/// </summary>
-		public ushort nOptFields;
+		public uint nOptFields;
 		public uint nConfRev;
 		public uint nBuffTm;
 		public uint nIntegrityPd;
