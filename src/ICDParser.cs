@@ -1146,7 +1146,7 @@ namespace CBMCfg
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
                     iedName = ((XmlElement)lDeviceNode).GetAttribute("inst");
-                    foreach (XmlNode lDSNode in lDeviceNode.SelectNodes("./scl:LN0/scl:DataSet", nsmngr))
+                    foreach (XmlNode lDSNode in lDeviceNode.SelectNodes("./scl:LN0/scl:DataSet | ./scl:LN/scl:DataSet", nsmngr))
                     {
                         string lnI;
                         TDatasetConfig lDataSet;
@@ -1155,8 +1155,8 @@ namespace CBMCfg
                         lnI = ((XmlElement)lDSNode.ParentNode).GetAttribute("prefix") + ((XmlElement)lDSNode.ParentNode).GetAttribute("lnClass") + ((XmlElement)lDSNode.ParentNode).GetAttribute("inst");
                         lDataSet.sLDName = iedName;
                         // Data set names are kept as "<LN>$<name>" so that the LN can be split off
-                        // again with NextTextField(..., '$') when writing back. Since only LN0 is
-                        // scanned, the LN part is normally "LLN0".
+                        // again with NextTextField(..., '$') when writing back. For LN0 the LN part
+                        // is "LLN0".
                         lDataSet.sName = lnI + "$" + ((XmlElement)lDSNode).GetAttribute("name");
                         lDSElements = lDSNode.SelectNodes("./scl:FCDA", nsmngr);
                         lDataSet.aElements = new List<TFCDADesc>();
@@ -1583,7 +1583,7 @@ namespace CBMCfg
             {
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
-                    foreach (XmlNode lDsNode in lDeviceNode.SelectNodes("./scl:LN0/scl:DataSet", nsmngr))
+                    foreach (XmlNode lDsNode in lDeviceNode.SelectNodes("./scl:LN0/scl:DataSet | ./scl:LN/scl:DataSet", nsmngr))
                     {
                         lDsNode.ParentNode.RemoveChild(lDsNode);
                     }
@@ -1917,8 +1917,8 @@ namespace CBMCfg
             XmlNode lLN;
 
             MaxIEDDSElem = 0;
-            // All DataSet elements under every LN0 of the selected IED are removed first and then
-            // rebuilt from FDatasets. Any data set not held in FDatasets is lost on save.
+            // All DataSet elements under every LN0 and LN of the selected IED are removed first and
+            // then rebuilt from FDatasets. Any data set not held in FDatasets is lost on save.
             RemoveOldDSes(this.FIEDName);
             for (itDS = 0; itDS < this.FDatasets.Count; itDS++)
             {

@@ -103,7 +103,7 @@ namespace CBMCfg.Tests
                 Assert.Equal(("", ""), (cancelled.IEDName, cancelled.DeviceType));
 
                 ICDParser filtered = Load(Sample, "TIMESRV");
-                Assert.Equal(1, Application.OpenForms.Count);
+                Assert.Single(Application.OpenForms.Cast<Form>());
                 Assert.Equal(("SRV2", "TIMESRV"), (filtered.IEDName, filtered.DeviceType));
             });
         }
@@ -212,6 +212,20 @@ namespace CBMCfg.Tests
                 Assert.NotEqual(-1, model.CopyDataset(0));
             Assert.Equal(-1, model.CopyDataset(0));
             Assert.Equal(ICDParser.MAX_DATASET_COUNT, model.GetDatasetCount());
+        }
+
+        [Fact]
+        public void DatasetOfAnotherLNIsWrittenOnceThere()
+        {
+            ICDParser model = Load(Sample);
+            TDatasetConfig ds = Dataset("InGGIO", "Ind1");
+            ds.sName = "GGIO1$InGGIO";
+            model.AddDataset(ds);
+            model.SaveToString();
+
+            ICDParser reloaded = Load(model.SaveToString());
+            Assert.Equal("LD0/GGIO1$InGGIO", reloaded.GetDSName(2));
+            Assert.Single(reloaded.SaveToList(), line => line.Contains("<DataSet name=\"InGGIO\">"));
         }
 
         [Fact]
