@@ -49,16 +49,16 @@ namespace CBMCfg.Tests
 
         /// <summary>
         /// Runs one step a tick while the next modal call waits. A step that fails closes the open
-        /// dialogs; Check rethrows its failure once the call has returned.
+        /// dialogs.
         /// </summary>
         public static void Steps(params System.Action[] steps)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer = new System.Windows.Forms.Timer { Interval = 100 };
             int next = 0;
             failure = null;
             timer.Tick += (sender, e) =>
             {
-                if (next == steps.Length) { timer.Dispose(); return; }
+                if (next == steps.Length) return;
                 System.Action step = steps[next++];
                 // A step may open a modal dialog, so it runs outside the tick, which does not
                 // come again while it runs.
@@ -77,10 +77,15 @@ namespace CBMCfg.Tests
             timer.Start();
         }
 
+        private static System.Windows.Forms.Timer timer;
         private static Exception failure;
 
+        /// <summary>
+        /// After the modal call: stops the steps, and rethrows the failure of one.
+        /// </summary>
         public static void Check()
         {
+            timer.Dispose();
             if (failure != null) throw new Exception("a dialog step failed", failure);
         }
 
