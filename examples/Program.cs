@@ -46,7 +46,7 @@ namespace CBMCfg.Example
             }
 
             int idx = model.AddDataset();
-            Console.WriteLine(idx == -1 ? "No data set added" : $"Added data set {model.GetDSName(idx)}");
+            Console.WriteLine($"AddDataset returned {idx}" + (idx == -1 ? "" : $": {model.GetDSName(idx)}"));
 
             string text = model.SaveToString();
             var archive = new ProjectArchive { ICDImage = text };
