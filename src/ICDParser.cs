@@ -2240,6 +2240,7 @@ namespace CBMCfg
                     lResult = -1;
                 }
             }
+            f.Dispose();
             return lResult;
         }
 
@@ -2276,6 +2277,7 @@ namespace CBMCfg
                     this.FDatasets[idx] = val;
                     lResult = true;
                 }
+                f.Dispose();
             }
             return lResult;
         }

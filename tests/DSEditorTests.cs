@@ -124,13 +124,14 @@ namespace CBMCfg.Tests
         {
             Gui.Run(() =>
             {
-                Form editor = null, box = null;
+                Form editor = null;
+                (string, Form) box = (null, null);
                 string[] shown = null;
                 Gui.Steps(
                     () => { editor = Gui.Top; Select(editor, "CBM1/LD0/GGIO1/Ind1/stVal (ST)"); },
                     () => Gui.Click(editor, "addButton"),
                     () => Gui.Click(editor, "addButton"),
-                    () => { box = Gui.Top; box.Close(); },
+                    () => { box = (Gui.Top.Text, Gui.Top.Owner); Gui.Top.Close(); },
                     () => Select(editor, "CBM1/LD0/GGIO1/Mix1"),
                     () => Gui.Click(editor, "addButton"),
                     () => Gui.Click(Gui.Top, "Cancelbutton"),
@@ -138,7 +139,7 @@ namespace CBMCfg.Tests
                 new ICDParser("sample.icd", "CBM").AddDataset();
                 Gui.Check();
 
-                Assert.Equal(("Dataset editor", editor), (box.Text, box.Owner));
+                Assert.Equal(("Dataset editor", editor), box);
                 Assert.Equal(new[] { "LD0/GGIO1.Ind1.stVal (ST)" }, shown);
             });
         }
