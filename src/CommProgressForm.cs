@@ -54,8 +54,8 @@ namespace CBMCfg
             } catch(Exception e)
             {
                 result = "";
-                // Errors are not rethrown; the message is kept for the failure box the public
-                // caller shows.
+                // Errors are not rethrown; the message is kept for the failure box that GetFile
+                // shows unless the caller asked to ignore it.
                 failReason = e.Message;
             }
             return result;
@@ -107,9 +107,10 @@ namespace CBMCfg
             }
             // The error box is parented to the first open form, not this one, because this dialog
             // has already closed by the time it is shown.
-            MessageBoxEx.Show(Application.OpenForms[0],
-                $"Failed to get {file} from the device\n" + failReason,
-                Application.OpenForms[0].Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            if (!ignoreException)
+                MessageBoxEx.Show(Application.OpenForms[0],
+                    $"Failed to get {file} from the device\n" + failReason,
+                    Application.OpenForms[0].Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return false;
         }
 
@@ -227,7 +228,7 @@ namespace CBMCfg
             devlist.Clear();
             bgw.DoWork += (_, __) =>
             {
-                UdpClient udpClient = new UdpClient();
+                using UdpClient udpClient = new UdpClient();
                 Byte[] sendBytes = Encoding.ASCII.GetBytes("001234FFFFFF");
                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 5001);
                 IPEndPoint broadcast = new IPEndPoint(CalculateBroadCastAddress(IPAddress.Parse(address)), 5001);
@@ -263,9 +264,9 @@ namespace CBMCfg
                 bgw.ReportProgress(100);
             };
             bgw.ProgressChanged += (_, args) => { progressBar.Value = args.ProgressPercentage; };
-            bgw.RunWorkerCompleted += (_, __) =>
+            bgw.RunWorkerCompleted += (_, args) =>
             {
-                if (result) DialogResult = DialogResult.OK;
+                if (result && args.Error == null) DialogResult = DialogResult.OK;
                 else DialogResult = DialogResult.Cancel;
                 Close();
             };

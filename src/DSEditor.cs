@@ -127,13 +127,18 @@ namespace CBMCfg
             }
 
         /// <summary>
-        /// Falls back to the first LD when none is selected. At least one LD must have been added
-        /// through AddLNList first, or setting index 0 throws.
+        /// Falls back to the first LD when none is selected. With no LD added through AddLNList
+        /// (an IED without report control blocks) a data set has no place, and it does not open.
         /// </summary>
         public bool ShowEditor()
             {
+            if (LDcomboBox.Items.Count == 0)
+                { return (false); }
             if (LDcomboBox.SelectedIndex == -1)
                 { LDcomboBox.SelectedIndex = 0; }
+            // From here on, the user's choice of LN, or of an LD, which refills the LN list,
+            // rechecks the name.
+            LNcomboBox.SelectedIndexChanged += new EventHandler(DSNametextBox_TextChanged);
 
             return (ShowDialog() == DialogResult.OK);
             }

@@ -77,8 +77,9 @@ namespace CBMCfg
             set
             {
                 // Setting the name writes it into the document at once, as well as on save.
+                string sOldName = FIEDName;
                 FIEDName = value;
-                this.UpdateIEDName();
+                this.UpdateIEDName(sOldName);
             }
         }
 
@@ -228,7 +229,7 @@ namespace CBMCfg
         {
             if (doc != null)
             {
-                this.UpdateIEDName();
+                this.UpdateIEDName(FIEDName);
                 this.UpdateAddresses();
                 this.UpdateGCBConfig();
                 this.UpdateRCBConfig();
@@ -242,7 +243,7 @@ namespace CBMCfg
             {
                 // The update order here differs from UpdateDocument. Each step writes its own part
                 // of the tree, so the order does not change the result.
-                UpdateIEDName();
+                UpdateIEDName(FIEDName);
                 UpdateAddresses();
                 UpdateRCBConfig();
                 UpdateDSConfig();
@@ -268,7 +269,7 @@ namespace CBMCfg
                 var settings = new XmlWriterSettings { Indent = true, IndentChars = " ", NewLineChars = "\n", NewLineHandling = NewLineHandling.Replace };
                 settings.Encoding = new UTF8Encoding(false);
 
-                this.UpdateIEDName();
+                this.UpdateIEDName(FIEDName);
                 this.UpdateAddresses();
                 this.UpdateRCBConfig();
                 this.UpdateDSConfig();
@@ -297,18 +298,18 @@ namespace CBMCfg
 
         //  ------------------- Обновление значений в дереве ------------------------
 
-        private void UpdateIEDName()    // Обновить имя выбранного IED
+        private void UpdateIEDName(string sOldName)    // Обновить имя выбранного IED
         {
             XmlNode node;
 
-            // Only the first ConnectedAP and the first IED are renamed, so the selected IED is
-            // expected to be the first one in a multi-IED file.
-            node = doc.DocumentElement.SelectSingleNode("./scl:Communication/scl:SubNetwork/scl:ConnectedAP", nsmngr);
+            // The ConnectedAP and the IED that still carry the selected IED's name (sOldName) are
+            // renamed; an empty name stands for the first of each, as in GetConnAPNode.
+            node = GetConnAPNode(sOldName);
             if (node != null)
             {
                 ((XmlElement)node).SetAttribute("iedName", FIEDName);
             }
-            node = doc.DocumentElement.SelectSingleNode("./scl:IED", nsmngr);
+            node = GetIEDNode(sOldName);
             if (node != null)
             {
                 ((XmlElement)node).SetAttribute("name", FIEDName);
@@ -1056,6 +1057,7 @@ namespace CBMCfg
                 XmlNodeList gseList;
 
                 gseList = lResult.SelectNodes("./scl:GSE", nsmngr);
+                lResult = null;
                 foreach (XmlNode node in gseList)
                 {
                     // A GSE entry is matched on both ldInst and cbName.
@@ -1067,8 +1069,7 @@ namespace CBMCfg
                     }
                 }
             }
-            // If no GSE matches, the ConnectedAP node itself is returned instead of null. Callers
-            // then look for P children directly under ConnectedAP, which normally finds none.
+            // If no GSE matches, null is returned.
             return lResult;
         }
 
@@ -1473,9 +1474,8 @@ namespace CBMCfg
         {
             XmlNode subElem;
 
-            // Only the first ConnectedAP address is updated, whichever IED it belongs to.
-            // GetAddresses, by contrast, reads the ConnectedAP of the named IED.
-            subElem = doc.DocumentElement.SelectSingleNode("./scl:Communication/scl:SubNetwork/scl:ConnectedAP/scl:Address", nsmngr);
+            // The address of the selected IED's ConnectedAP is updated, the one GetAddresses reads.
+            subElem = GetConnAPNode(FIEDName)?.SelectSingleNode("./scl:Address", nsmngr);
             if (subElem != null)
             {
                 foreach (XmlNode node in subElem.SelectNodes("./scl:P", nsmngr))

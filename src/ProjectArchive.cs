@@ -95,16 +95,22 @@ namespace CBMCfg
 		public bool Load(string sPath)
 		{
 			bool bResult = false;
-			FileStream inFile = new FileStream(sPath, FileMode.Open);
+			FileStream inFile = new FileStream(sPath, FileMode.Open, FileAccess.Read);
 			GZipStream decompStream = new GZipStream(inFile, CompressionMode.Decompress);
-			// Order matters here, because the stream is read forward only and the model entry must
-			// come before the configuration entry, as Save writes them.
-			if(LoadSingleFileFromTARStream(decompStream, ICD_NAME, out FICD) && LoadSingleFileFromTARStream(decompStream, CONFIG_NAME, out FConfig))
+			try
 			{
-				bResult = true;
+				// Order matters here, because the stream is read forward only and the model entry must
+				// come before the configuration entry, as Save writes them.
+				if(LoadSingleFileFromTARStream(decompStream, ICD_NAME, out FICD) && LoadSingleFileFromTARStream(decompStream, CONFIG_NAME, out FConfig))
+				{
+					bResult = true;
+				}
 			}
-			decompStream.Close();
-			inFile.Close();
+			finally
+			{
+				decompStream.Close();
+				inFile.Close();
+			}
 			return bResult;
 		}
 
@@ -165,11 +171,11 @@ namespace CBMCfg
 			}
 			byte[] contents = new byte[hdr.nSize];
 			ReadBlock(stream, contents, hdr.nSize);
-			sContents = Encoding.ASCII.GetString(contents, 0, hdr.nSize);
+			sContents = Encoding.UTF8.GetString(contents, 0, hdr.nSize);
 			// Rounds the length up to the next 512-byte boundary and skips the padding. For
 			// example, 1000 bytes rounds up to 1024, so 24 bytes are skipped and the next header
 			// lines up.
-			int pad_bytes = (((Encoding.ASCII.GetByteCount(sContents) + TAR_HEADER_SIZE - 1) & ~(TAR_HEADER_SIZE -1)) - Encoding.ASCII.GetByteCount(sContents));
+			int pad_bytes = (((hdr.nSize + TAR_HEADER_SIZE - 1) & ~(TAR_HEADER_SIZE -1)) - hdr.nSize);
 			if(pad_bytes > 0)
 			{
 				byte[] skip_byte = new byte[pad_bytes];
@@ -187,8 +193,8 @@ namespace CBMCfg
 			Buffer.BlockCopy(Encoding.ASCII.GetBytes(TAR_UID), 0, header, TAR_OFFSET_UID, Math.Min(TAR_SIZE_UID, Encoding.ASCII.GetByteCount(TAR_UID)));
 			Buffer.BlockCopy(Encoding.ASCII.GetBytes(TAR_GID), 0, header, TAR_OFFSET_GID, Math.Min(TAR_SIZE_GID, Encoding.ASCII.GetByteCount(TAR_GID)));
 			// Writes 11 octal digits and leaves the 12th byte zero as the terminator. The length
-			// here is the string length, which equals the byte count for ASCII.
-			Buffer.BlockCopy(Encoding.ASCII.GetBytes(Convert.ToString(aContents.Length, 8).PadLeft(TAR_SIZE_SIZE-1, '0')), 0, header, TAR_OFFSET_SIZE, TAR_SIZE_SIZE-1);
+			// is the byte count of the UTF-8 text.
+			Buffer.BlockCopy(Encoding.ASCII.GetBytes(Convert.ToString(Encoding.UTF8.GetByteCount(aContents), 8).PadLeft(TAR_SIZE_SIZE-1, '0')), 0, header, TAR_OFFSET_SIZE, TAR_SIZE_SIZE-1);
 			int file_time_stamp = (int)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
 			Buffer.BlockCopy(Encoding.ASCII.GetBytes(Convert.ToString(file_time_stamp, 8).PadLeft(TAR_SIZE_MTIME-1, '0')), 0, header, TAR_OFFSET_MTIME, TAR_SIZE_MTIME-1);
 			// The checksum field must hold eight spaces while the sum is computed.
@@ -216,8 +222,8 @@ namespace CBMCfg
 		{
 			byte[] header = PrepareHeader(sName, sContents);
 			stream.Write(header, 0, header.Length);
-			stream.Write(Encoding.ASCII.GetBytes(sContents), 0, Encoding.ASCII.GetByteCount(sContents));
-			int pad_bytes = (((Encoding.ASCII.GetByteCount(sContents) + TAR_HEADER_SIZE - 1) & ~(TAR_HEADER_SIZE -1)) - Encoding.ASCII.GetByteCount(sContents));
+			stream.Write(Encoding.UTF8.GetBytes(sContents), 0, Encoding.UTF8.GetByteCount(sContents));
+			int pad_bytes = (((Encoding.UTF8.GetByteCount(sContents) + TAR_HEADER_SIZE - 1) & ~(TAR_HEADER_SIZE -1)) - Encoding.UTF8.GetByteCount(sContents));
 			if(pad_bytes > 0)
 			{
 				byte[] skip_byte = new byte[pad_bytes];

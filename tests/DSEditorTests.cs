@@ -45,6 +45,9 @@ namespace CBMCfg.Tests
                 reloaded.FromString(model.SaveToString(), "CBM");
                 Assert.Equal("LD0/LLN0$NewDS", reloaded.GetDSName(2));
                 Assert.Equal(new[] { "LD0/GGIO1.Ind1.stVal (ST)", "LD0/GGIO1.Mix1 (MX)" }, reloaded.GetDataset(2).aElements.Select(ICDParser.FCDAToName));
+
+                // SRV2 has no report control block, so no LN can hold a data set.
+                Assert.Equal(-1, new ICDParser("sample.icd", "TIMESRV").AddDataset());
             });
         }
 
@@ -183,8 +186,8 @@ namespace CBMCfg.Tests
             {
                 Form editor = null;
                 TextBox name = null;
-                var seen = new System.Collections.Generic.List<(string, bool, bool, string)>();
-                System.Action look = () => seen.Add((name.Text, OKEnabled(editor), name.BackColor == System.Drawing.Color.Red, Gui.Find<Label>(editor, "DSElementsCountlabel").Text));
+                var seen = new System.Collections.Generic.List<(string, bool, bool, string, string)>();
+                System.Action look = () => seen.Add((name.Text, OKEnabled(editor), name.BackColor == System.Drawing.Color.Red, Gui.Find<Label>(editor, "DSElementsCountlabel").Text, Gui.Find<TextBox>(editor, "FullDSNametextBox").Text));
                 Gui.Steps(
                     () => { editor = Gui.Top; name = Gui.Find<TextBox>(editor, "DSNametextBox"); name.Text = "Fresh"; look(); },
                     () => Select(editor, "CBM1/LD0/GGIO1/Ind1/stVal (ST)"),
@@ -192,19 +195,20 @@ namespace CBMCfg.Tests
                     () => { name.Text = ""; look(); },
                     () => { name.Text = "1st"; look(); },
                     () => { name.Text = "Events"; look(); },
-                    () => Gui.Find<ComboBox>(editor, "LNcomboBox").Text = "GGIO1",
-                    () => { name.Text = "Event"; name.Text = "Events"; look(); Gui.Click(editor, "Cancelbutton"); });
+                    () => { Gui.Find<ComboBox>(editor, "LNcomboBox").Text = "GGIO1"; look(); },
+                    () => { Gui.Find<ComboBox>(editor, "LNcomboBox").Text = "LLN0"; look(); Gui.Click(editor, "Cancelbutton"); });
                 new ICDParser("sample.icd", "CBM").AddDataset();
                 Gui.Check();
 
                 Assert.Equal(new[]
                 {
-                    ("Fresh", false, false, "(0/100)"),
-                    ("Fresh", true, false, "(1/100)"),
-                    ("", false, true, "(1/100)"),
-                    ("1st", false, true, "(1/100)"),
-                    ("Events", false, true, "(1/100)"),
-                    ("Events", true, false, "(1/100)"),
+                    ("Fresh", false, false, "(0/100)", "LD0/LLN0.Fresh"),
+                    ("Fresh", true, false, "(1/100)", "LD0/LLN0.Fresh"),
+                    ("", false, true, "(1/100)", "LD0/LLN0.Fresh"),
+                    ("1st", false, true, "(1/100)", "LD0/LLN0.Fresh"),
+                    ("Events", false, true, "(1/100)", "LD0/LLN0.Fresh"),
+                    ("Events", true, false, "(1/100)", "LD0/GGIO1.Events"),
+                    ("Events", false, true, "(1/100)", "LD0/GGIO1.Events"),
                 }, seen);
             });
         }

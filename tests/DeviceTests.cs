@@ -58,6 +58,13 @@ namespace CBMCfg.Tests
                     Assert.False(got);
                     Assert.Null(contents);
                     Assert.Equal((Gui.Main.Text, Gui.Main), (box.Text, box.Owner));
+
+                    // A caller that asks to ignore the failure gets no box.
+                    box = null;
+                    Gui.Steps(() => { box = Gui.WaitFor("MessageBoxForm"); box.Close(); });
+                    got = new CommProgressForm(host, "user", "password").GetFile("none.cid", out contents, true);
+                    Gui.Check();
+                    Assert.Equal((false, (Form)null), (got, box));
                 });
             }
         }

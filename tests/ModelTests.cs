@@ -147,6 +147,15 @@ namespace CBMCfg.Tests
                 TGCBConfig g = reloaded.GetGCB(0);
                 Assert.Equal((0x010CCD0100FFUL, (ushort)0x0ABC, 9u), (g.nMAC, g.nAppId, g.nConfRev));
             }
+
+            // The second IED of the file: it is renamed and readdressed, the first stays as it was.
+            ICDParser second = Load(Sample, "TIMESRV");
+            second.IEDName = "SRV7";
+            second.IPAddress = ICDParser.IPFromString("192.0.2.77");
+            text = second.SaveToString();
+            ICDParser first = Load(text), renamed = Load(text, "TIMESRV");
+            Assert.Equal(("CBM1", "192.0.2.10"), (first.IEDName, ICDParser.IPToString(first.IPAddress)));
+            Assert.Equal(("SRV7", "192.0.2.77"), (renamed.IEDName, ICDParser.IPToString(renamed.IPAddress)));
         }
 
         [Fact]

@@ -13,13 +13,13 @@ namespace CBMCfg.Tests
         public void SavedArchiveLoadsBackAndTarListsIt()
         {
             string path = Path.GetTempFileName();
-            string model = File.ReadAllText("sample.icd");
-            var archive = new ProjectArchive { ICDImage = model, ConfigImage = "<configuration />" };
+            string model = File.ReadAllText("sample.icd").Replace("CBMCfgSample", "Подстанция №1");
+            var archive = new ProjectArchive { ICDImage = model, ConfigImage = "<configuration desc=\"Ячейка\" />" };
             Assert.True(archive.Save(path));
 
             var loaded = new ProjectArchive();
             Assert.True(loaded.Load(path));
-            Assert.Equal((model, "<configuration />"), (loaded.ICDImage, loaded.ConfigImage));
+            Assert.Equal((model, "<configuration desc=\"Ячейка\" />"), (loaded.ICDImage, loaded.ConfigImage));
 
             var tar = Process.Start(new ProcessStartInfo("tar", "tzf " + path) { RedirectStandardOutput = true, UseShellExecute = false });
             string listed = tar.StandardOutput.ReadToEnd();
