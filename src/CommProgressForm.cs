@@ -248,9 +248,9 @@ namespace CBMCfg
                         if (Encoding.ASCII.GetString(bytes) == "") break;
                         // A device that answers more than once is listed only once.
                         if (devlist.IndexOf(endPoint.Address.ToString()) == -1) devlist.Add(endPoint.Address.ToString());
-                        // This is i * 100 / 100, which equals i, so the bar climbs one percent per
-                        // reply and stays within 0..99 while i is below MAX_DEVICES.
-                        bgw.ReportProgress(i * 100 / 100);
+                        // With MAX_DEVICES at 100 the bar climbs one percent per reply and stays
+                        // within 0..99 while i is below MAX_DEVICES.
+                        bgw.ReportProgress(i * 100 / MAX_DEVICES);
                     }
                     catch
                     {

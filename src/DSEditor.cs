@@ -327,7 +327,7 @@ namespace CBMCfg
             ((CDiese.Actions.Action)sender).Enabled = (datatreeView.SelectedNode != null &&
                                                        IsNodeValidForDS(datatreeView.SelectedNode) &&
                                                        IsFCValid(datatreeView.SelectedNode) &&
-                                                       ElementslistBox.Items.Count < 100);
+                                                       ElementslistBox.Items.Count < ICDParser.MAX_DATASET_ELEMENTS_COUNT);
             }
 
         private void OnUpActionExecute(object sender, EventArgs e)
@@ -604,7 +604,7 @@ namespace CBMCfg
             bool bValid = ((ElementslistBox.Items.Count > 0) && CheckDSName(DSNametextBox.Text));
 
             OKbutton.Enabled = bValid;
-            DSElementsCountlabel.Text = "(" + ElementslistBox.Items.Count.ToString() + "/" + 100.ToString() + ")";
+            DSElementsCountlabel.Text = "(" + ElementslistBox.Items.Count.ToString() + "/" + ICDParser.MAX_DATASET_ELEMENTS_COUNT.ToString() + ")";
             }
 
         /// <summary>
@@ -616,7 +616,7 @@ namespace CBMCfg
             if (pNode.Level <= (int)ICDDataNodeLevels.eLNLevel)
 				{ return (false); }
 
-			for (pNode = pNode.Parent; pNode.Level > 2; pNode = pNode.Parent)
+			for (pNode = pNode.Parent; pNode.Level > (int)ICDDataNodeLevels.eLNLevel; pNode = pNode.Parent)
 				{
 				if (pNode.Text.IndexOf("[") != -1)
 					{ return (false); }

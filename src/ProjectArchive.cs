@@ -186,7 +186,6 @@ namespace CBMCfg
 
 		private byte[] PrepareHeader(string aName, string aContents)
 		{
-			const int TAR_HEADER_SIZE = 512;
 			byte[] header = new byte[TAR_HEADER_SIZE];
 			Buffer.BlockCopy(Encoding.ASCII.GetBytes(aName),  0, header, TAR_OFFSET_NAME,  Math.Min(TAR_SIZE_NAME, Encoding.ASCII.GetByteCount(aName)));
 			Buffer.BlockCopy(Encoding.ASCII.GetBytes(TAR_MODE), 0, header, TAR_OFFSET_MODE, Math.Min(TAR_SIZE_MODE, Encoding.ASCII.GetByteCount(TAR_MODE)));
