@@ -776,31 +776,31 @@ namespace CBMCfg
                                 // Bit layout for nTrigOpts: dchg=2, qchg=4, dupd=8, period=16,
                                 // gi=32. Bit 1 is never used. UpdateRCBConfig must use the same
                                 // values.
-                                val.nTrigOpts = val.nTrigOpts | 2;
+                                val.nTrigOpts = val.nTrigOpts | (uint)S61850_REPORT_TRGOP.data_change;
                             }
                             if (((XmlElement)lnode).GetAttribute("qchg") == "true")
                             {
-                                val.nTrigOpts = val.nTrigOpts | 4;
+                                val.nTrigOpts = val.nTrigOpts | (uint)S61850_REPORT_TRGOP.quality_change;
                             }
                             if (((XmlElement)lnode).GetAttribute("dupd") == "true")
                             {
-                                val.nTrigOpts = val.nTrigOpts | 8;
+                                val.nTrigOpts = val.nTrigOpts | (uint)S61850_REPORT_TRGOP.data_update;
                             }
                             if (((XmlElement)lnode).GetAttribute("period") == "true")
                             {
-                                val.nTrigOpts = val.nTrigOpts | 16;
+                                val.nTrigOpts = val.nTrigOpts | (uint)S61850_REPORT_TRGOP.integrity;
                             }
                             // GI counts as enabled unless it is explicitly "false", and an RCB
                             // with no TrgOps gets only GI (32). Other triggers must be explicitly
                             // "true".
                             if (((XmlElement)lnode).GetAttribute("gi") != "false")
                             {
-                                val.nTrigOpts = val.nTrigOpts | 32;
+                                val.nTrigOpts = val.nTrigOpts | (uint)S61850_REPORT_TRGOP.general_interrogation;
                             }
                         }
                         else
                         {
-                            val.nTrigOpts = 32;
+                            val.nTrigOpts = (uint)S61850_REPORT_TRGOP.general_interrogation;
                         }
                         lnode = lrcbNode.SelectSingleNode("./scl:OptFields", nsmngr);
                         if (lnode != null)
@@ -810,35 +810,35 @@ namespace CBMCfg
                             {
                                 // Bit layout for nOptFields: seqNum=2, timeStamp=4, reasonCode=8,
                                 // dataSet=16, dataRef=32, bufOvfl=64, entryID=128, configRef=256.
-                                val.nOptFields = val.nOptFields | 2;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.sequence_number;
                             }
                             if (((XmlElement)lnode).GetAttribute("timeStamp") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 4;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.report_time_stamp;
                             }
                             if (((XmlElement)lnode).GetAttribute("dataSet") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 16;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.data_set_name;
                             }
                             if (((XmlElement)lnode).GetAttribute("reasonCode") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 8;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.reason_for_inclusion;
                             }
                             if (((XmlElement)lnode).GetAttribute("dataRef") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 32;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.data_reference;
                             }
                             if (((XmlElement)lnode).GetAttribute("entryID") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 128;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.entryID;
                             }
                             if (((XmlElement)lnode).GetAttribute("configRef") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 256;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.conf_rev;
                             }
                             if (((XmlElement)lnode).GetAttribute("bufOvfl") == "true")
                             {
-                                val.nOptFields = val.nOptFields | 64;
+                                val.nOptFields = val.nOptFields | (uint)S61850_REPORT_OPTFLD.buffer_overflow;
                             }
                         }
                         else
@@ -922,7 +922,7 @@ namespace CBMCfg
                                 // A new TrgOps is placed as the first child of ReportControl.
                                 lrcbNode.InsertBefore(lnode, lrcbNode.FirstChild);
                             }
-                            if ((val.nTrigOpts & 2) != 0)
+                            if ((val.nTrigOpts & (uint)S61850_REPORT_TRGOP.data_change) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("dchg", "true");
                             }
@@ -930,7 +930,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("dchg", "false");
                             }
-                            if ((val.nTrigOpts & 4) != 0)
+                            if ((val.nTrigOpts & (uint)S61850_REPORT_TRGOP.quality_change) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("qchg", "true");
                             }
@@ -938,7 +938,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("qchg", "false");
                             }
-                            if ((val.nTrigOpts & 8) != 0)
+                            if ((val.nTrigOpts & (uint)S61850_REPORT_TRGOP.data_update) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("dupd", "true");
                             }
@@ -946,7 +946,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("dupd", "false");
                             }
-                            if ((val.nTrigOpts & 16) != 0)
+                            if ((val.nTrigOpts & (uint)S61850_REPORT_TRGOP.integrity) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("period", "true");
                             }
@@ -954,7 +954,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("period", "false");
                             }
-                            if ((val.nTrigOpts & 32) != 0)
+                            if ((val.nTrigOpts & (uint)S61850_REPORT_TRGOP.general_interrogation) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("gi", "true");
                             }
@@ -972,7 +972,7 @@ namespace CBMCfg
                                 // OptFields.
                                 lrcbNode.InsertAfter(lnode, lrcbNode.FirstChild);
                             }
-                            if ((val.nOptFields & 2) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.sequence_number) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("seqNum", "true");
                             }
@@ -980,7 +980,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("seqNum", "false");
                             }
-                            if ((val.nOptFields & 4) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.report_time_stamp) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("timeStamp", "true");
                             }
@@ -988,7 +988,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("timeStamp", "false");
                             }
-                            if ((val.nOptFields & 16) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.data_set_name) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("dataSet", "true");
                             }
@@ -996,7 +996,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("dataSet", "false");
                             }
-                            if ((val.nOptFields & 8) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.reason_for_inclusion) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("reasonCode", "true");
                             }
@@ -1004,7 +1004,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("reasonCode", "false");
                             }
-                            if ((val.nOptFields & 32) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.data_reference) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("dataRef", "true");
                             }
@@ -1012,7 +1012,7 @@ namespace CBMCfg
                             {
                                 ((XmlElement)lnode).SetAttribute("dataRef", "false");
                             }
-                            if ((val.nOptFields & 256) != 0)
+                            if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.conf_rev) != 0)
                             {
                                 ((XmlElement)lnode).SetAttribute("configRef", "true");
                             }
@@ -1024,7 +1024,7 @@ namespace CBMCfg
                             // unbuffered ones, any existing values are left as they are.
                             if (val.bBuffered)
                             {
-                                if ((val.nOptFields & 128) != 0)
+                                if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.entryID) != 0)
                                 {
                                     ((XmlElement)lnode).SetAttribute("entryID", "true");
                                 }
@@ -1032,7 +1032,7 @@ namespace CBMCfg
                                 {
                                     ((XmlElement)lnode).SetAttribute("entryID", "false");
                                 }
-                                if ((val.nOptFields & 64) != 0)
+                                if ((val.nOptFields & (uint)S61850_REPORT_OPTFLD.buffer_overflow) != 0)
                                 {
                                     ((XmlElement)lnode).SetAttribute("bufOvfl", "true");
                                 }
