@@ -2029,8 +2029,8 @@ namespace CBMCfg
 
             lIEDNode = new TreeNode(this.FIEDName);
             lTree.Nodes.Add(lIEDNode);
-            lIEDNode.ImageIndex = 0;
-            lIEDNode.SelectedImageIndex = 0;
+            lIEDNode.ImageIndex = (int)ICDDataNodeTypes.eIEDNode;
+            lIEDNode.SelectedImageIndex = (int)ICDDataNodeTypes.eIEDNode;
 
             List<string> sLNList;
             
@@ -2058,8 +2058,8 @@ namespace CBMCfg
                     LDeviceName = ((XmlElement)lLDNode).GetAttribute("inst");
                     LDNode = new TreeNode(LDeviceName);
                     lIEDNode.Nodes.Add(LDNode);
-                    LDNode.ImageIndex = 1;
-                    LDNode.SelectedImageIndex = 1;
+                    LDNode.ImageIndex = (int)ICDDataNodeTypes.eLDNode;
+                    LDNode.SelectedImageIndex = (int)ICDDataNodeTypes.eLDNode;
 
                     foreach (XmlNode lLN0Node in lLDNode.SelectNodes("./scl:LN0", nsmngr).Cast<XmlNode>().Concat(lLDNode.SelectNodes("./scl:LN", nsmngr).Cast<XmlNode>()))
                     {
@@ -2070,8 +2070,8 @@ namespace CBMCfg
                         lLNInst = ((XmlElement)lLN0Node).GetAttribute("inst");
                         lLN0 = new TreeNode(((XmlElement)lLN0Node).GetAttribute("prefix") + lLNClass + lLNInst);
                         LDNode.Nodes.Add(lLN0);
-                        lLN0.ImageIndex = 2;
-                        lLN0.SelectedImageIndex = 2;
+                        lLN0.ImageIndex = (int)ICDDataNodeTypes.eLNNode;
+                        lLN0.SelectedImageIndex = (int)ICDDataNodeTypes.eLNNode;
                         lnType = ((XmlElement)lLN0Node).GetAttribute("lnType");
                         AddSubElementsToTree(lTree, lLN0, GetTypeNode(lnType, "LNodeType"));
                     }
@@ -2123,8 +2123,8 @@ namespace CBMCfg
                                     currentNode = new TreeNode(((XmlElement)subNode).GetAttribute("name"));
                                 }
                                 tn.Nodes.Add(currentNode);      // Узел добавляем сразу, остальное уже в обработанных, потомках.
-                                currentNode.ImageIndex = 3;
-                                currentNode.SelectedImageIndex = 3;
+                                currentNode.ImageIndex = (int)ICDDataNodeTypes.eDONode;
+                                currentNode.SelectedImageIndex = (int)ICDDataNodeTypes.eDONode;
                                 elType = ((XmlElement)subNode).GetAttribute("type");
                                 AddSubElementsToTree(tv, currentNode, GetTypeNode(elType, "DOType"));
                                 break;
@@ -2146,8 +2146,8 @@ namespace CBMCfg
                                     currentNode = new TreeNode(((XmlElement)subNode).GetAttribute("name"));
                                 }
                                 tn.Nodes.Add(currentNode);      // Узел добавляем сразу, остальное уже в обработанных, потомках.
-                                currentNode.ImageIndex = 4;
-                                currentNode.SelectedImageIndex = 4;
+                                currentNode.ImageIndex = (int)ICDDataNodeTypes.eSDONode;
+                                currentNode.SelectedImageIndex = (int)ICDDataNodeTypes.eSDONode;
                                 elType = ((XmlElement)subNode).GetAttribute("type");
                                 AddSubElementsToTree(tv, currentNode, GetTypeNode(elType, "DOType"));
                                 break;
@@ -2171,8 +2171,8 @@ namespace CBMCfg
                                     currentNode = new TreeNode(((XmlElement)subNode).GetAttribute("name") + " (" + daFc + ")");
                                 }
                                 tn.Nodes.Add(currentNode);      // Узел добавляем сразу, остальное уже в обработанных, потомках.
-                                currentNode.ImageIndex = 5;
-                                currentNode.SelectedImageIndex = 5;
+                                currentNode.ImageIndex = (int)ICDDataNodeTypes.eDANode;
+                                currentNode.SelectedImageIndex = (int)ICDDataNodeTypes.eDANode;
                                 elType = ((XmlElement)subNode).GetAttribute("type");
                                 AddSubElementsToTree(tv, currentNode, GetTypeNode(elType, "DAType"));
                                 break;
@@ -2197,8 +2197,8 @@ namespace CBMCfg
                                     currentNode = new TreeNode(((XmlElement)subNode).GetAttribute("name"));
                                 }
                                 tn.Nodes.Add(currentNode);      // Узел добавляем сразу, остальное уже в обработанных, потомках.
-                                currentNode.ImageIndex = 6;
-                                currentNode.SelectedImageIndex = 6;
+                                currentNode.ImageIndex = (int)ICDDataNodeTypes.eBDANode;
+                                currentNode.SelectedImageIndex = (int)ICDDataNodeTypes.eBDANode;
                                 elType = ((XmlElement)subNode).GetAttribute("type");
                                 AddSubElementsToTree(tv, currentNode, GetTypeNode(elType, "DAType"));
                                 break;
