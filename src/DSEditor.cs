@@ -335,9 +335,9 @@ namespace CBMCfg
             int iIndex = ElementslistBox.SelectedIndex;
             if (iIndex > 0)
                 {
-                object fc = ElementslistBox.Items[iIndex];
+                object item = ElementslistBox.Items[iIndex];
                 ElementslistBox.Items.RemoveAt(iIndex);
-                ElementslistBox.Items.Insert(iIndex - 1, fc);
+                ElementslistBox.Items.Insert(iIndex - 1, item);
                 ElementslistBox.SelectedIndex = iIndex - 1;
 
                 // Makes the same swap in DSElements to keep it aligned with the list box.
@@ -357,9 +357,9 @@ namespace CBMCfg
             int iIndex = ElementslistBox.SelectedIndex;
             if ((iIndex != -1) && (iIndex < (ElementslistBox.Items.Count - 1)))
                 {
-                object fc = ElementslistBox.Items[iIndex];
+                object item = ElementslistBox.Items[iIndex];
                 ElementslistBox.Items.RemoveAt(iIndex);
-                ElementslistBox.Items.Insert(iIndex + 1, fc);
+                ElementslistBox.Items.Insert(iIndex + 1, item);
                 ElementslistBox.SelectedIndex = iIndex + 1;
 
                 // Makes the same swap in DSElements to keep it aligned with the list box.

@@ -738,9 +738,9 @@ namespace CBMCfg
             {
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
-                    string prefix, lnC, lnI, lnInst;
+                    string prefix, lnC, lnI, ldInst;
 
-                    lnInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
+                    ldInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
                     // LN0 control blocks come first, then LN ones, and UpdateRCBConfig walks in
                     // the same order. Matching is still done by name plus location, so order does
                     // not affect correctness.
@@ -756,7 +756,7 @@ namespace CBMCfg
                         // The location "inst/prefix+lnClass+inst", for example "LD0/LLN0",
                         // together with the name, is the key that UpdateRCBConfig uses to find the
                         // node again.
-                        val.sLocation = lnInst + "/" + prefix + lnC + lnI;
+                        val.sLocation = ldInst + "/" + prefix + lnC + lnI;
                         val.sReportId = ((XmlElement)lrcbNode).GetAttribute("rptID");
                         val.sDatSetName = ((XmlElement)lrcbNode).GetAttribute("datSet");
                         val.nBuffTm = (uint)ICDParser.StrToIntDef(((XmlElement)lrcbNode).GetAttribute("bufTime"), 0);
@@ -871,14 +871,14 @@ namespace CBMCfg
         private void UpdateRCBConfig()      // Записать отредактиров. значения в дерево (Только атрибуты для ReportControl)
         {
             XmlNode iedNode;
-            string prefix, lnC, lnI, lnInst;
+            string prefix, lnC, lnI, ldInst;
 
             iedNode = GetIEDNode(this.FIEDName);
             if (iedNode != null)
             {
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
-                    lnInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
+                    ldInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
                     foreach (XmlNode lrcbNode in lDeviceNode.SelectNodes("./scl:LN0/scl:ReportControl", nsmngr).Cast<XmlNode>().Concat(lDeviceNode.SelectNodes("scl:LN/scl:ReportControl", nsmngr).Cast<XmlNode>()))
                     {
                         int lRcbIDx;
@@ -886,7 +886,7 @@ namespace CBMCfg
                         prefix = ((XmlElement)lrcbNode.ParentNode).GetAttribute("prefix");
                         lnC = ((XmlElement)lrcbNode.ParentNode).GetAttribute("lnClass");
                         lnI = ((XmlElement)lrcbNode.ParentNode).GetAttribute("inst");
-                        lRcbIDx = GetRCBIdxByName(((XmlElement)lrcbNode).GetAttribute("name"), lnInst + "/" + prefix + lnC + lnI);
+                        lRcbIDx = GetRCBIdxByName(((XmlElement)lrcbNode).GetAttribute("name"), ldInst + "/" + prefix + lnC + lnI);
                         if (lRcbIDx != -1)
                         {
                             TRCBConfig val;
@@ -1142,23 +1142,23 @@ namespace CBMCfg
             iedNode = GetIEDNode(sIEDName);
             if (iedNode != null)
             {
-                string iedName;
+                string ldInst;
 
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
-                    iedName = ((XmlElement)lDeviceNode).GetAttribute("inst");
+                    ldInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
                     foreach (XmlNode lDSNode in lDeviceNode.SelectNodes("./scl:LN0/scl:DataSet | ./scl:LN/scl:DataSet", nsmngr))
                     {
-                        string lnI;
+                        string lnName;
                         TDatasetConfig lDataSet;
                         XmlNodeList lDSElements;
 
-                        lnI = ((XmlElement)lDSNode.ParentNode).GetAttribute("prefix") + ((XmlElement)lDSNode.ParentNode).GetAttribute("lnClass") + ((XmlElement)lDSNode.ParentNode).GetAttribute("inst");
-                        lDataSet.sLDName = iedName;
+                        lnName = ((XmlElement)lDSNode.ParentNode).GetAttribute("prefix") + ((XmlElement)lDSNode.ParentNode).GetAttribute("lnClass") + ((XmlElement)lDSNode.ParentNode).GetAttribute("inst");
+                        lDataSet.sLDName = ldInst;
                         // Data set names are kept as "<LN>$<name>" so that the LN can be split off
                         // again with NextTextField(..., '$') when writing back. For LN0 the LN part
                         // is "LLN0".
-                        lDataSet.sName = lnI + "$" + ((XmlElement)lDSNode).GetAttribute("name");
+                        lDataSet.sName = lnName + "$" + ((XmlElement)lDSNode).GetAttribute("name");
                         lDSElements = lDSNode.SelectNodes("./scl:FCDA", nsmngr);
                         lDataSet.aElements = new List<TFCDADesc>();
                         foreach (XmlNode lElementNode in lDSElements)
@@ -1315,14 +1315,14 @@ namespace CBMCfg
                         case "DA":
                             {
                                 string lFc;
-                                string fcString;
+                                string lDatName;
 
-                                fcString = ((XmlElement)subNode).GetAttribute("name");
+                                lDatName = ((XmlElement)subNode).GetAttribute("name");
                                 lFc = ((XmlElement)subNode).GetAttribute("fc");
                                 // A DA matches only when its fc equals the FC already parsed, so
                                 // two attributes with the same name but different FCs are kept
                                 // apart.
-                                if ((lRefPart == fcString) && (lFc == fcda.fc))
+                                if ((lRefPart == lDatName) && (lFc == fcda.fc))
                                 {
                                     string elType;
 
@@ -1397,7 +1397,7 @@ namespace CBMCfg
 
         private void GetDSsByLocation(string sLocation, List<string> sList)           // Получить список DataSet по заданной локации
         {
-            string lLoc, D;
+            string lLoc, dsName;
             int i;
 
             sList.Clear();
@@ -1408,12 +1408,12 @@ namespace CBMCfg
                 {
                     lLoc = FDatasets[i].sLDName + "/";
 
-                    D = FDatasets[i].sName;
-                    lLoc += NextTextField(ref D, '$');
+                    dsName = FDatasets[i].sName;
+                    lLoc += NextTextField(ref dsName, '$');
 
                     if (lLoc == sLocation)
                     {
-                        sList.Add(lLoc + '$' + D);
+                        sList.Add(lLoc + '$' + dsName);
                     }
                 }
             }
@@ -1517,19 +1517,19 @@ namespace CBMCfg
         private void UpdateGCBConfig()      // Обновить конфигурацию GCB
         {
             XmlNode iedNode;
-            string lnInst;
+            string ldInst;
 
             iedNode = GetIEDNode(this.FIEDName);
             if (iedNode != null)
             {
                 foreach (XmlNode lDeviceNode in iedNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
                 {
-                    lnInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
+                    ldInst = ((XmlElement)lDeviceNode).GetAttribute("inst");
                     foreach (XmlNode lGcbNode in lDeviceNode.SelectNodes("./scl:LN0/scl:GSEControl", nsmngr))
                     {
                         int lGcbIDx;
 
-                        lGcbIDx = GetGCBIdxByName(((XmlElement)lGcbNode).GetAttribute("name"), lnInst + "/LLN0");
+                        lGcbIDx = GetGCBIdxByName(((XmlElement)lGcbNode).GetAttribute("name"), ldInst + "/LLN0");
                         if (lGcbIDx != -1)
                         {
                             TGCBConfig val;
@@ -1546,7 +1546,7 @@ namespace CBMCfg
                             }
                             ((XmlElement)lGcbNode).SetAttribute("confRev", val.nConfRev.ToString());
                             ((XmlElement)lGcbNode).SetAttribute("appID", val.sGOOSEID);
-                            lAddressNode = this.GetGSEAddrNode(this.FIEDName, lnInst, val.sName);
+                            lAddressNode = this.GetGSEAddrNode(this.FIEDName, ldInst, val.sName);
                             if (lAddressNode != null)
                             {
                                 foreach (XmlNode lPNode in lAddressNode.SelectNodes("./scl:P", nsmngr))
@@ -1742,39 +1742,39 @@ namespace CBMCfg
             XmlNode lIED;
 
             lIED = this.GetIEDNode(lDesc.iedName);
-            XmlNode lLNode = null;
+            XmlNode lLDNode = null;
 
             if (lIED == null)
             {
                 return lResult;
             }
 
-            foreach (XmlElement lDevice_ in lIED.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
+            foreach (XmlElement lDevice in lIED.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice", nsmngr))
             {
-                if (lDevice_.GetAttribute("inst") == lDesc.ldInst)
+                if (lDevice.GetAttribute("inst") == lDesc.ldInst)
                 {
-                    lLNode = lDevice_;
+                    lLDNode = lDevice;
                     break;
                 }
             }
 
-            if (lLNode == null)
+            if (lLDNode == null)
             {
                 return lResult;
             }
 
             XmlNode lLN;
-            lLN = this.GetLNNode(lLNode, lDesc.prefix + lDesc.lnClass + lDesc.lnInst);
+            lLN = this.GetLNNode(lLDNode, lDesc.prefix + lDesc.lnClass + lDesc.lnInst);
 
             if (lLN == null)
             {
                 return lResult;
             }
 
-            XmlNode lDOType;
-            lDOType = this.GetTypeNode(((XmlElement)lLN).GetAttribute("lnType"), "LNodeType");
+            XmlNode lLNType;
+            lLNType = this.GetTypeNode(((XmlElement)lLN).GetAttribute("lnType"), "LNodeType");
 
-            if (lDOType != null)
+            if (lLNType != null)
             {
                 string lRef;
 
@@ -1783,7 +1783,7 @@ namespace CBMCfg
                 {
                     lRef = lRef + "." + lDesc.daName;
                 }
-                lResult = this.GetSubElementType(lDOType, ref lRef, lDesc.fc);
+                lResult = this.GetSubElementType(lLNType, ref lRef, lDesc.fc);
             }
 
             return lResult;
@@ -1816,16 +1816,16 @@ namespace CBMCfg
                 {
                     foreach (XmlElement lGCBNode in lIEDNode.SelectNodes("./scl:AccessPoint/scl:Server/scl:LDevice/scl:LN0/scl:GSEControl", nsmngr))
                     {
-                        string lInstInst, lName;
+                        string lLDInst, lName;
                         string lDSetName;
 
-                        lInstInst = ((XmlElement)lGCBNode.ParentNode.ParentNode).GetAttribute("inst");
+                        lLDInst = ((XmlElement)lGCBNode.ParentNode.ParentNode).GetAttribute("inst");
                         lName = lGCBNode.GetAttribute("name");
                         lDSetName = lGCBNode.GetAttribute("datSet");
                         TExtRefDesc ldesc;
                         // The gcbRef has the form "<ied><ldInst>/LLN0.<gcb>", with the LD instance
                         // appended directly to the IED name.
-                        ldesc.gcbRef = lIedName + lInstInst + "/LLN0." + lName;
+                        ldesc.gcbRef = lIedName + lLDInst + "/LLN0." + lName;
                         ldesc.iedName = lIedName;
                         TExtRefAddr lAddr;
                         lAddr.sGOOSEID = lGCBNode.GetAttribute("appID");
@@ -1834,7 +1834,7 @@ namespace CBMCfg
                         lAddr.sDatSetName = lDSetName;
                         lAddr.sName = lName;
                         XmlNode lAddrNode;
-                        lAddrNode = this.GetGSEAddrNode(lIedName, lInstInst, lName);
+                        lAddrNode = this.GetGSEAddrNode(lIedName, lLDInst, lName);
                         // When the GSE address is missing, the data set is not scanned and
                         // nMAC/nAppId are left unset for this block.
                         if (lAddrNode != null)
@@ -1911,7 +1911,7 @@ namespace CBMCfg
 
         private void UpdateDSConfig()       // Обновить конфигурацию DS в документе
         {
-            string ProvLN;
+            string lnName;
             int MaxIEDDSElem;
             int itDS;
             XmlNode lLN;
@@ -1926,7 +1926,7 @@ namespace CBMCfg
                 // data set disappears after save and reload.
                 if ((this.FDatasets[itDS].aElements != null) && (this.FDatasets[itDS].aElements.Count > 0)) // Пустые DS не считаем
                 {
-                    string DS;
+                    string dsName;
 
                     if (MaxIEDDSElem < this.FDatasets[itDS].aElements.Count)
                     {
@@ -1942,10 +1942,10 @@ namespace CBMCfg
                         XmlElement newDS;
                         XmlNode lChild;
 
-                        DS = this.FDatasets[itDS].sName;
-                        ProvLN = NextTextField(ref DS, '$');
+                        dsName = this.FDatasets[itDS].sName;
+                        lnName = NextTextField(ref dsName, '$');
 
-                        lLN = this.GetLNNode(lLD, ProvLN);
+                        lLN = this.GetLNNode(lLD, lnName);
                         if (lLN != null)
                         {
                             lChild = lLN.FirstChild;
@@ -1971,7 +1971,7 @@ namespace CBMCfg
                             {
                                 lLN.AppendChild(newDS);
                             }
-                            newDS.SetAttribute("name", DS);
+                            newDS.SetAttribute("name", dsName);
                             for (int i = 0; i < this.FDatasets[itDS].aElements.Count; i++)
                             {
                                 XmlElement newElem;
@@ -2020,7 +2020,7 @@ namespace CBMCfg
         private void BuildDataTree(DSEditor form)       // Построить дерево в форме
         {
             string lnType;
-            XmlNode currIEDNode;
+            XmlNode serverNode;
             TreeView lTree;
             TreeNode lIEDNode;
 
@@ -2047,10 +2047,10 @@ namespace CBMCfg
             form.AddLNList(sLNList);
             
             // Only the first Server of the selected IED is shown in the tree.
-            currIEDNode = GetServerNode(this.FIEDName);
-            if (currIEDNode != null)
+            serverNode = GetServerNode(this.FIEDName);
+            if (serverNode != null)
             {
-                foreach (XmlNode lLDNode in currIEDNode.SelectNodes("./scl:LDevice", nsmngr))
+                foreach (XmlNode lLDNode in serverNode.SelectNodes("./scl:LDevice", nsmngr))
                 {
                     string LDeviceName;
                     TreeNode LDNode;
@@ -2061,19 +2061,19 @@ namespace CBMCfg
                     LDNode.ImageIndex = (int)ICDDataNodeTypes.eLDNode;
                     LDNode.SelectedImageIndex = (int)ICDDataNodeTypes.eLDNode;
 
-                    foreach (XmlNode lLN0Node in lLDNode.SelectNodes("./scl:LN0", nsmngr).Cast<XmlNode>().Concat(lLDNode.SelectNodes("./scl:LN", nsmngr).Cast<XmlNode>()))
+                    foreach (XmlNode lLNNode in lLDNode.SelectNodes("./scl:LN0", nsmngr).Cast<XmlNode>().Concat(lLDNode.SelectNodes("./scl:LN", nsmngr).Cast<XmlNode>()))
                     {
-                        TreeNode lLN0;
+                        TreeNode lLN;
                         string lLNClass, lLNInst;
 
-                        lLNClass = ((XmlElement)lLN0Node).GetAttribute("lnClass");
-                        lLNInst = ((XmlElement)lLN0Node).GetAttribute("inst");
-                        lLN0 = new TreeNode(((XmlElement)lLN0Node).GetAttribute("prefix") + lLNClass + lLNInst);
-                        LDNode.Nodes.Add(lLN0);
-                        lLN0.ImageIndex = (int)ICDDataNodeTypes.eLNNode;
-                        lLN0.SelectedImageIndex = (int)ICDDataNodeTypes.eLNNode;
-                        lnType = ((XmlElement)lLN0Node).GetAttribute("lnType");
-                        AddSubElementsToTree(lTree, lLN0, GetTypeNode(lnType, "LNodeType"));
+                        lLNClass = ((XmlElement)lLNNode).GetAttribute("lnClass");
+                        lLNInst = ((XmlElement)lLNNode).GetAttribute("inst");
+                        lLN = new TreeNode(((XmlElement)lLNNode).GetAttribute("prefix") + lLNClass + lLNInst);
+                        LDNode.Nodes.Add(lLN);
+                        lLN.ImageIndex = (int)ICDDataNodeTypes.eLNNode;
+                        lLN.SelectedImageIndex = (int)ICDDataNodeTypes.eLNNode;
+                        lnType = ((XmlElement)lLNNode).GetAttribute("lnType");
+                        AddSubElementsToTree(lTree, lLN, GetTypeNode(lnType, "LNodeType"));
                     }
                 }
             }
@@ -2110,13 +2110,13 @@ namespace CBMCfg
                             {
                                 TreeNode currentNode;
                                 string sName, elType;
-                                int AS;
+                                int arraySize;
 
                                 if (IsArrayNode((XmlElement)subNode))
                                 {
                                     sName = ((XmlElement)subNode).GetAttribute("name");
-                                    AS = GetArraySize((XmlElement)subNode);
-                                    currentNode = new TreeNode(sName + " [" + AS.ToString() + "]");
+                                    arraySize = GetArraySize((XmlElement)subNode);
+                                    currentNode = new TreeNode(sName + " [" + arraySize.ToString() + "]");
                                 }
                                 else
                                 {
@@ -2133,13 +2133,13 @@ namespace CBMCfg
                             {
                                 TreeNode currentNode;
                                 string sName, elType;
-                                int AS;
+                                int arraySize;
 
                                 if (IsArrayNode((XmlElement)subNode))
                                 {
                                     sName = ((XmlElement)subNode).GetAttribute("name");
-                                    AS = GetArraySize((XmlElement)subNode);
-                                    currentNode = new TreeNode(sName + " [" + AS.ToString() + "]");
+                                    arraySize = GetArraySize((XmlElement)subNode);
+                                    currentNode = new TreeNode(sName + " [" + arraySize.ToString() + "]");
                                 }
                                 else
                                 {
@@ -2302,23 +2302,23 @@ namespace CBMCfg
                     sName = sName.Remove(sName.Length - 1);
                 }
                 string baseName = sName;
-                string aout = "123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+                string suffixes = "123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
                 // The suffixes 1-9 and then A-Z are tried in order, and the first name not used in
                 // the same LD is taken. If all 35 are taken, the last candidate (suffix 'Z') is
                 // used even though it exists.
-                for (int i = 0; i < aout.Length; i++)
+                for (int i = 0; i < suffixes.Length; i++)
                 {
-                    char c = aout[i];
+                    char c = suffixes[i];
                     sName = baseName + c.ToString();
-                    bool ddFound = false;
+                    bool nameFound = false;
                     for (int j = 0; j < FDatasets.Count; j++)
                     {
                         if ((this.FDatasets[j].sLDName == val.sLDName) && (this.FDatasets[j].sName == sName))
                         {
-                            ddFound = true;
+                            nameFound = true;
                         }
                     }
-                    if (!ddFound)
+                    if (!nameFound)
                     {
                         break;
                     }
