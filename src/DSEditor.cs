@@ -275,9 +275,7 @@ namespace CBMCfg
 				List<string> fcList = new List<string>();
 				FindFCs(datatreeView.SelectedNode, fcList);
 
-				int nCount = fcList.Count;
-
-				switch (nCount)
+				switch (fcList.Count)
 					{
 					case 0:
 						break;	// should not be possible
@@ -432,8 +430,7 @@ namespace CBMCfg
 
                     case ICDDataNodeTypes.eLNNode:
                         {
-                        string lnName = pNode.Text;
-                        ICDParser.GetLNParts(lnName, out spec.prefix, out spec.lnClass, out spec.lnInst);
+                        ICDParser.GetLNParts(pNode.Text, out spec.prefix, out spec.lnClass, out spec.lnInst);
                         }
                         break;
 

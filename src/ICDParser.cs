@@ -491,24 +491,15 @@ namespace CBMCfg
                         val = ((XmlElement)node).GetAttribute("type");
                         if (val == "IP")
                         {
-                            string ip;
-
-                            ip = ((XmlElement)node).InnerText;
-                            this.FIPAddress = IPFromString(ip);
+                            this.FIPAddress = IPFromString(((XmlElement)node).InnerText);
                         }
                         else if (val == "IP-SUBNET")
                         {
-                            string netmask;
-
-                            netmask = ((XmlElement)node).InnerText;
-                            this.FIPMask = IPFromString(netmask);
+                            this.FIPMask = IPFromString(((XmlElement)node).InnerText);
                         }
                         else if (val == "IP-GATEWAY")
                         {
-                            string gateway;
-
-                            gateway = ((XmlElement)node).InnerText;
-                            this.FGWAddress = IPFromString(gateway);
+                            this.FGWAddress = IPFromString(((XmlElement)node).InnerText);
                         }
                     }
                 }
@@ -555,7 +546,7 @@ namespace CBMCfg
                     case '8':
                     case '9':
                         {
-                            val = (byte)((int)sText[i] - '0');
+                            val = (byte)(sText[i] - '0');
                             break;
                         }
                     case 'A':
@@ -565,7 +556,7 @@ namespace CBMCfg
                     case 'E':
                     case 'F':
                         {
-                            val = (byte)((int)sText[i] - 'A' + 10);
+                            val = (byte)(sText[i] - 'A' + 10);
                             break;
                         }
                     default:
@@ -766,7 +757,6 @@ namespace CBMCfg
                         val.nConfRev = (uint)ICDParser.StrToIntDef(((XmlElement)lrcbNode).GetAttribute("confRev"), 1);
                         val.bBuffered = ((XmlElement)lrcbNode).GetAttribute("buffered") == "true";
 
-                        val.nIntegrityPd = (uint)ICDParser.StrToIntDef(((XmlElement)lrcbNode).GetAttribute("intgPd"), 0);
                         lnode = lrcbNode.SelectSingleNode("./scl:TrgOps", nsmngr);
                         if (lnode != null)
                         {
@@ -1114,17 +1104,11 @@ namespace CBMCfg
                                 pType = ((XmlElement)lPNode).GetAttribute("type");
                                 if (pType == "MAC-Address")
                                 {
-                                    string sMAC;
-
-                                    sMAC = ((XmlElement)lPNode).InnerText;
-                                    lGcb.nMAC = ICDParser.MACFromString(sMAC);
+                                    lGcb.nMAC = ICDParser.MACFromString(((XmlElement)lPNode).InnerText);
                                 }
                                 else if (pType == "APPID")
                                 {
-                                    string appId;
-
-                                    appId = ((XmlElement)lPNode).InnerText;
-                                    lGcb.nAppId = (UInt16)NumberFromHexString(appId);
+                                    lGcb.nAppId = (UInt16)NumberFromHexString(((XmlElement)lPNode).InnerText);
                                 }
                             }
                         }
@@ -1850,17 +1834,11 @@ namespace CBMCfg
                                 pType = lPNode.GetAttribute("type");
                                 if (pType == "MAC-Address")
                                 {
-                                    string sMAC;
-
-                                    sMAC = lPNode.InnerText;
-                                    lAddr.nMAC = ICDParser.MACFromString(sMAC);
+                                    lAddr.nMAC = ICDParser.MACFromString(lPNode.InnerText);
                                 }
                                 else if (pType == "APPID")
                                 {
-                                    string appId;
-
-                                    appId = lPNode.InnerText;
-                                    lAddr.nAppId = (UInt16)this.NumberFromHexString(appId);
+                                    lAddr.nAppId = (UInt16)this.NumberFromHexString(lPNode.InnerText);
                                 }
                             }
 
@@ -2160,10 +2138,7 @@ namespace CBMCfg
                                 daFc = ((XmlElement)subNode).GetAttribute("fc");
                                 if (IsArrayNode((XmlElement)subNode))
                                 {
-                                    string s1, s2;
-                                    s1 = ((XmlElement)subNode).GetAttribute("name");
-                                    s2 = daFc + ")";
-                                    daName = s1 + " [" + GetArraySize((XmlElement)subNode).ToString() + "] (" + s2;
+                                    daName = ((XmlElement)subNode).GetAttribute("name") + " [" + GetArraySize((XmlElement)subNode).ToString() + "] (" + daFc + ")";
                                     currentNode = new TreeNode(daName);
                                 }
                                 else
@@ -2184,10 +2159,7 @@ namespace CBMCfg
 
                                 if (IsArrayNode((XmlElement)subNode))
                                 {
-                                    string s1;
-
-                                    s1 = ((XmlElement)subNode).GetAttribute("name");
-                                    daName = s1 + " [";
+                                    daName = ((XmlElement)subNode).GetAttribute("name") + " [";
                                     daName += GetArraySize((XmlElement)subNode).ToString();
                                     daName += "]";
                                     currentNode = new TreeNode(daName);
